@@ -73,7 +73,7 @@ namespace Quest.JobManagement.UI.Plugin
             Closed += new EventHandler(PluginForm_Closed);
         }
 
-        private void initConfigFile()
+        internal static void initConfigFile()
         {
             // The options file sits in the host's application data directory, for example "<app
             // data dir>\JobManagement20options.dat".
@@ -723,6 +723,7 @@ namespace Quest.JobManagement.UI.Plugin
             this.ClientSize = new System.Drawing.Size(635, 424);
             this.Name = "PluginForm";
             this.Text = "PluginForm";
+            this.Load += new System.EventHandler(this.PluginForm_Load);
             this.ResumeLayout(false);
         }
         #endregion

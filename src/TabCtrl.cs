@@ -176,6 +176,7 @@ namespace Quest.JobManagement.UI.Plugin
     {
         public Page(string text)
         {
+            base.Name = text;
             Name = text;
             Text = text;
         }
