@@ -33,6 +33,7 @@ namespace Quest.JobManagement.UI.Console
             }
             m_Grid.DoubleClick += m_Grid_DoubleClick;
             m_Calendar.DefaultCellStyle.WrapMode = DataGridViewTriState.True;
+            m_Calendar.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             m_Views.TabPages.Add("List");
             m_Views.TabPages.Add("Calendar");
             m_Views.TabPages[0].Controls.Add(m_Grid);
@@ -161,7 +162,8 @@ namespace Quest.JobManagement.UI.Console
 
         public void SaveLayout()
         {
-            File.WriteAllText(LayoutFile, string.Join(",", m_Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Width)));
+            // A disposed grid has no columns left to save.
+            if (!IsDisposed) File.WriteAllText(LayoutFile, string.Join(",", m_Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Width)));
         }
     }
 

@@ -208,7 +208,7 @@ namespace Quest.Toad.Gui
     {
         public readonly Dictionary<string, Type> OptionPages = new Dictionary<string, Type>();
         readonly ToolStripMenuItem commands = new ToolStripMenuItem("Commands");
-        readonly ToolStrip toolbar = new ToolStrip();
+        readonly ToolStrip toolbar = new ToolStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
         readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
 
         public MainForm()
