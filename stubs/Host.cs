@@ -208,6 +208,7 @@ namespace Quest.Toad.Gui
     {
         public readonly Dictionary<string, Type> OptionPages = new Dictionary<string, Type>();
         readonly ToolStripMenuItem commands = new ToolStripMenuItem("Commands");
+        readonly ToolStripMenuItem view = new ToolStripMenuItem("View");
         readonly ToolStrip toolbar = new ToolStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
         readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
 
@@ -222,9 +223,8 @@ namespace Quest.Toad.Gui
             file.DropDownItems.Add("Open...", null, delegate { OpenFile(); });
             file.DropDownItems.Add("Options...", null, delegate { ShowOptions(); });
             file.DropDownItems.Add("Exit", null, delegate { Close(); });
-            var view = new ToolStripMenuItem("View");
-            view.DropDownItems.Add(new ToolStripMenuItem("Refresh", null, delegate { Run(d => { if (d.CanRefresh) d.DoRefresh(); }); }, Keys.F5));
-            view.DropDownItems.Add(new ToolStripMenuItem("Help", null, delegate { Run(d => d.InvokeContextHelp()); }, Keys.F1));
+            view.DropDownItems.Add(new ToolStripMenuItem("Refresh", null, delegate { Run(d => { if (d.CanRefresh) d.DoRefresh(); }); }) { ShortcutKeys = Keys.F5 });
+            view.DropDownItems.Add(new ToolStripMenuItem("Help", null, delegate { Run(d => d.InvokeContextHelp()); }) { ShortcutKeys = Keys.F1 });
             menu.Items.AddRange(new ToolStripItem[] { file, commands, view });
             var statusBar = new StatusStrip();
             statusBar.Items.Add(status);
@@ -346,6 +346,18 @@ namespace Quest.Toad.Gui
                 button.Checked = item.ItemType == ActionItemTypeEnum.Check && Equals(item.EditValue, true);
                 button.DisplayStyle = item.Display == ActionItemDisplayEnum.OnlyText ? ToolStripItemDisplayStyle.Text : ToolStripItemDisplayStyle.ImageAndText;
             }
+        }
+
+        /// <summary>Mono's menu strip does not act on shortcut keys, so the window runs View's itself.</summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            foreach (ToolStripMenuItem item in view.DropDownItems)
+            {
+                if (item.ShortcutKeys != keyData) continue;
+                item.PerformClick();
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
