@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
-using Quest.Toad.Analyst;
 using Quest.Toad.Db;
 using Quest.Toad.Gui;
 using Quest.Toad.Trl;
