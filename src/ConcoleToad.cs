@@ -27,8 +27,7 @@ namespace Quest.JobManagement.UI.Plugin
             Controls.Add(tabCtrl);
             tabCtrl.PageClick += new PageClickEventHandler(tabCtrl_PageClick);
             EnablePlatforms(Platform.SqlServer | Platform.Windows);
-            LoadServers();
-            consoleTaskDer.LoadServers();
+            RefreshAll();
         }
 
         /// <summary>

@@ -192,8 +192,8 @@ namespace Quest.JobManagement.UI.Console
             object selected = m_Servers.SelectedItem;
             m_Servers.Items.Clear();
             m_Servers.Items.AddRange(ServerNames().ToArray<object>());
-            if (selected != null) SelectServer((string)selected);
-            LoadJobs();
+            // Selecting the server again loads its jobs.
+            if (selected == null || !SelectServer((string)selected)) LoadJobs();
         }
 
         public void LoadJobs() { TaskList.SetJobs(m_Servers.SelectedItem == null ? new STJob[0] : Jobs()); }
