@@ -561,7 +561,12 @@ namespace Quest.JobManagement.UI.Plugin
                 return;
             }
 
-            // m_file is read when the timer fires, not when this method runs.
+            // m_file is read when the timer fires, not when this method runs. A timer still waiting
+            // from an earlier call is released, so only the latest one fires.
+            if (m_newconnecttimer != null)
+            {
+                m_newconnecttimer.Dispose();
+            }
             m_newconnecttimer = new Timer();
             m_newconnecttimer.Interval = 500;
             m_newconnecttimer.Enabled = true;

@@ -144,8 +144,8 @@ namespace Quest.JobManagement.UI.Plugin
         }
 
         /// <summary>
-        /// Compares the Name of each XtraTabPage. The loop does not stop at the first match; every
-        /// matching page gets Select().
+        /// Compares the Name of each XtraTabPage. The loop does not stop at the first match; the
+        /// last matching page ends up selected.
         /// </summary>
         public void SelectPage(string PageName)
         {
@@ -153,7 +153,7 @@ namespace Quest.JobManagement.UI.Plugin
             {
                 if (tcMain.TabPages[i].Name == PageName)
                 {
-                    tcMain.TabPages[i].Select();
+                    tcMain.SelectedTabPage = tcMain.TabPages[i];
                 }
             }
         }

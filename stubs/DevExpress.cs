@@ -21,12 +21,6 @@ namespace DevExpress.XtraTab
 
     public class XtraTabPage : TabPage
     {
-        /// <summary>Makes this page the selected page of its tab control.</summary>
-        public new void Select()
-        {
-            var tabs = Parent as TabControl;
-            if (tabs != null) tabs.SelectedTab = this;
-        }
     }
 
     public class XtraTabControl : TabControl
@@ -35,7 +29,11 @@ namespace DevExpress.XtraTab
 
         public new XtraTabPageCollection TabPages { get; }
 
-        public XtraTabPage SelectedTabPage { get { return SelectedTab as XtraTabPage; } }
+        public XtraTabPage SelectedTabPage
+        {
+            get { return SelectedTab as XtraTabPage; }
+            set { SelectedTab = value; }
+        }
 
         public int SelectedTabPageIndex
         {

@@ -288,6 +288,9 @@ public class JobManagerTests : IDisposable
         Assert.Empty(TaskWindows(0));
         Assert.EndsWith("Opened", TaskWindows(1500).Single().Text);
         TaskWindows(0).Single().Close();
+        form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), task.FileName));
+        form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), task.FileName));
+        TaskWindows(1500).Single().Close();
         form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), "Unknown.job"));
         Assert.Empty(TaskWindows(1500));
     }
