@@ -284,12 +284,13 @@ public class JobManagerTests : IDisposable
     {
         PluginForm form = Open();
         IWindowsTask task = form.CreateTask("Opened");
-        form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), task.FileName));
+        string file = Path.Combine(Path.Combine(dir, "Tasks"), task.FileName);
+        form.DoFileOpen(file);
         Assert.Empty(TaskWindows(0));
         Assert.EndsWith("Opened", TaskWindows(1500).Single().Text);
         TaskWindows(0).Single().Close();
-        form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), task.FileName));
-        form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), task.FileName));
+        form.DoFileOpen(file);
+        form.DoFileOpen(file);
         TaskWindows(1500).Single().Close();
         form.DoFileOpen(Path.Combine(Path.Combine(dir, "Tasks"), "Unknown.job"));
         Assert.Empty(TaskWindows(1500));
