@@ -451,7 +451,7 @@ namespace Quest.JobManagement.UI.Plugin
             if (Quest.Toad.Plugin.Plugin.CurrentConnection != null)
             {
                 form.concole.DoFullView();
-                ((SQLServers)form.concole.sqlServersDer1).ConnectTo(Quest.Toad.Plugin.Plugin.CurrentConnection.Name);
+                form.concole.sqlServersDer1.ConnectTo(Quest.Toad.Plugin.Plugin.CurrentConnection.Name);
                 form.concole.ActivateSQLTab();
             }
         }
@@ -581,10 +581,9 @@ namespace Quest.JobManagement.UI.Plugin
             {
                 m_newconnecttimer.Stop();
                 m_newconnecttimer.Enabled = false;
-                ShowTaskForm showTaskFormptr = new ShowTaskForm(PluginForm_ActivatedAndReady);
                 // BeginInvoke queues the call, so it runs after the current message has been
                 // handled.
-                BeginInvoke(showTaskFormptr, new object[] { m_file });
+                BeginInvoke(new ShowTaskForm(PluginForm_ActivatedAndReady), new object[] { m_file });
                 m_newconnecttimer = null;
             }
         }
@@ -601,7 +600,7 @@ namespace Quest.JobManagement.UI.Plugin
                 {
                     ConcoleToad.ActivateWinTab();
                     ConsoleTaskDer.SelectTask(TaskName);
-                    ((ServerJobs)ConsoleTaskDer.TaskList).m_Grid_DoubleClick(null, new EventArgs());
+                    ConsoleTaskDer.TaskList.m_Grid_DoubleClick(null, new EventArgs());
                 }
                 finally
                 {
