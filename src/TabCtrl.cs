@@ -63,7 +63,6 @@ namespace Quest.JobManagement.UI.Plugin
             // tcMain
             // 
             this.tcMain.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tcMain.Size = new System.Drawing.Size(66, 18);
             this.tcMain.Location = new System.Drawing.Point(0, 0);
             this.tcMain.Name = "tcMain";
             this.tcMain.SelectedTabPageIndex = 0;
