@@ -50,7 +50,7 @@ namespace Quest.JobManagement.UI.Plugin
         #endregion
 
         #region Initializing
-        // Is Runs when plugin starts
+        // Runs when the document is created
 		public PluginForm()
 		{
             helpTopicProvider.SetHelpFile(this, "TS20.chm");
@@ -671,10 +671,10 @@ namespace Quest.JobManagement.UI.Plugin
             return ConsoleTaskDer.GetTask(taskName);
         }
 
-        public void SelectTask(IWindowsTask taskName)
+        public void SelectTask(IWindowsTask task)
         {
             ConcoleToad.ActivateWinTab();
-            ConsoleTaskDer.SelectTask(taskName);
+            ConsoleTaskDer.SelectTask(task);
         }
 
         private event SchedulingServiceEvent TaskCreatedEvent;
